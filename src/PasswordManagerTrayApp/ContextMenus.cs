@@ -122,6 +122,11 @@ namespace PasswordManagerTrayApp
             item.Click += new EventHandler(Status_Click);
             menu.Items.Add(item);
 
+            /////Exit
+            item = new ToolStripMenuItem();
+            item.Text = "Exit";
+            item.Click += new EventHandler(Exit_Click);
+            menu.Items.Add(item);
 
             return menu;
         }

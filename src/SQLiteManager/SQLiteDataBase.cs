@@ -16,10 +16,10 @@ namespace SQLiteManager
         public SQLiteDataBase()
         {
             // Example: C:\Windows\System32 becomes C:\Windows, so the file is
-            // C:\Windows\details.s3db.
+            // C:\Windows\details.s3db. Under Mono SystemDirectory is empty, so the file is
+            // details.s3db in the working folder.
             string path = System.Environment.SystemDirectory;
-            path = path.Substring(0, path.LastIndexOf('\\'));
-            string dbPath = path + "\\details.s3db";
+            string dbPath = path.Length == 0 ? "details.s3db" : path.Substring(0, path.LastIndexOf('\\')) + "\\details.s3db";
             dbConnection = "Data Source= " + dbPath;
         }
 

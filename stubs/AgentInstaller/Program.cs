@@ -1,0 +1,38 @@
+// Stand-in for the agent's installer, which is not part of this code. In the given folder it
+// creates details.s3db through the real SQLiteDataBase calls, stores the agent's key when one is
+// given, registers the agent's service (stopped) and MSMQ with the service-manager stand-in and
+// creates the agent's message queue.
+// Usage: mono AgentInstaller.exe <folder> [key]
+using System;
+using System.IO;
+using System.Messaging;
+using System.ServiceProcess;
+using SQLiteManager;
+
+namespace AgentInstaller
+{
+    static class Program
+    {
+        static void Main(string[] args)
+        {
+            string folder = Path.GetFullPath(args[0]);
+            Directory.CreateDirectory(folder);
+            Environment.CurrentDirectory = folder;
+
+            SQLiteDataBase db = new SQLiteDataBase();
+            db.Initialize();
+            db.PopulateDefaultTableValues();
+            // INSTALL_DIR must end in a separator, so that the logs land in the folder.
+            db.AddInstallDir(folder + Path.DirectorySeparatorChar);
+            if (args.Length > 1)
+                SQLiteDataBase.PutEncryptedKey(args[1], "hmacsha1");
+
+            ServiceController.Install("WelreRel - Password Sync Agent");
+            ServiceController.Install("MSMQ");
+
+            if (!MessageQueue.Exists(MSMQHandler.MSMQHandler.QueuePath))
+                MessageQueue.Create(MSMQHandler.MSMQHandler.QueuePath);
+            Console.WriteLine("Agent installed in " + folder);
+        }
+    }
+}
