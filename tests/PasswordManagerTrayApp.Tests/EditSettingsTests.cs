@@ -37,18 +37,18 @@ namespace PasswordManagerTrayApp.Tests
             {
                 while (saving)
                 {
-                    Form box = null;
                     try
                     {
-                        box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == "MessageBoxForm" && f.Visible);
+                        Form box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == "MessageBoxForm" && f.Visible);
+                        if (box != null)
+                        {
+                            messages.Add((string)text.GetValue(box));
+                            box.Invoke((MethodInvoker)(() => box.DialogResult = answer));
+                        }
                     }
                     catch (InvalidOperationException)
                     {
-                    }
-                    if (box != null)
-                    {
-                        messages.Add((string)text.GetValue(box));
-                        box.Invoke((MethodInvoker)(() => box.DialogResult = answer));
+                        // The forms changed while they were read; look again.
                     }
                     Thread.Sleep(100);
                 }
@@ -73,11 +73,6 @@ namespace PasswordManagerTrayApp.Tests
             return messages;
         }
 
-        private static Dictionary<string, string> SavedServer()
-        {
-            return SQLiteDataBase.GetProductDetails();
-        }
-
         [Fact]
         public void EmptyHost_SaysInvalidDetails_SavesNothing()
         {
@@ -86,7 +81,7 @@ namespace PasswordManagerTrayApp.Tests
             List<string> messages = Save("", 8444, DialogResult.OK);
 
             Assert.Equal(new[] { "Enter the host name and the port." }, messages);
-            Assert.Empty(SavedServer());
+            Assert.Empty(SQLiteDataBase.GetProductDetails());
         }
 
         [Fact]
@@ -97,7 +92,7 @@ namespace PasswordManagerTrayApp.Tests
             List<string> messages = Save("127.0.0.1", FreePort(), DialogResult.OK);
 
             Assert.Equal(new[] { "The server details are updated." }, messages);
-            Assert.Equal("127.0.0.1", SavedServer()["HOST"]);
+            Assert.Equal("127.0.0.1", SQLiteDataBase.GetProductDetails()["HOST"]);
             Assert.Equal(ServiceControllerStatus.Running, new ServiceController(Agent.ServiceName).Status);
         }
 
@@ -114,7 +109,7 @@ namespace PasswordManagerTrayApp.Tests
                 List<string> messages = Save("127.0.0.1", port, DialogResult.OK);
 
                 Assert.Equal(new[] { "The server details are updated." }, messages);
-                Assert.Equal(port.ToString(), SavedServer()["PORT"]);
+                Assert.Equal(port.ToString(), SQLiteDataBase.GetProductDetails()["PORT"]);
                 Dictionary<string, string> policy = new SQLiteDataBase().ExecuteQuery("select * from ADSPasswordPolicy");
                 Assert.Equal("Y", policy["IS_PWDPOL_ENABLED"]);
                 Assert.Equal("N", policy["BREACHED_PWD_ENABLED"]);
@@ -143,7 +138,7 @@ namespace PasswordManagerTrayApp.Tests
                 Assert.Equal("The server details are updated.", messages[1]);
                 Assert.Empty(agents);
                 Assert.Equal("NULL", SQLiteDataBase.GetEncryptedKey());
-                Assert.Equal(port.ToString(), SavedServer()["PORT"]);
+                Assert.Equal(port.ToString(), SQLiteDataBase.GetProductDetails()["PORT"]);
                 Assert.Equal(ServiceControllerStatus.Running, new ServiceController(Agent.ServiceName).Status);
             }
             finally
@@ -160,7 +155,7 @@ namespace PasswordManagerTrayApp.Tests
             List<string> messages = Save("127.0.0.1", FreePort(), DialogResult.OK);
 
             Assert.Equal(new[] { "The server could not be reached or refused the request. The details are not saved." }, messages);
-            Assert.Empty(SavedServer());
+            Assert.Empty(SQLiteDataBase.GetProductDetails());
             Assert.Equal(ServiceControllerStatus.Stopped, new ServiceController(Agent.ServiceName).Status);
         }
 
