@@ -32,7 +32,19 @@ namespace AgentInstaller
 
             if (!MessageQueue.Exists(MSMQHandler.MSMQHandler.QueuePath))
                 MessageQueue.Create(MSMQHandler.MSMQHandler.QueuePath);
+            // Mono's Create stays in this process; RabbitMQ declares the queue on its first read.
+            // It does not outlive a restart of RabbitMQ, so run the installer again after one.
+            try
+            {
+                new MessageQueue(MSMQHandler.MSMQHandler.QueuePath).Peek(TimeSpan.Zero);
+            }
+            catch (MessageQueueException)
+            {
+                // Empty: the queue now exists.
+            }
             Console.WriteLine("Agent installed in " + folder);
+            // The RabbitMQ connection's threads would keep the process alive.
+            Environment.Exit(0);
         }
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Messaging;
 using System.ServiceProcess;
 using SQLiteManager;
 using Xunit;
@@ -16,7 +17,8 @@ namespace PasswordManagerTrayApp.Tests
 
         /// <summary>
         /// Makes a new working folder with details.s3db set up as the installer stand-in does,
-        /// the key stored when one is given, and the given services registered.
+        /// the key stored when one is given, the given services registered and the agent's queue
+        /// made.
         /// </summary>
         public static string Install(string key, params string[] services)
         {
@@ -31,6 +33,14 @@ namespace PasswordManagerTrayApp.Tests
                 SQLiteDataBase.PutEncryptedKey(key, "hmacsha1");
             foreach (string service in services)
                 ServiceController.Install(service);
+            // RabbitMQ declares the agent's queue on its first read.
+            try
+            {
+                new MessageQueue(MSMQHandler.MSMQHandler.QueuePath).Peek(TimeSpan.Zero);
+            }
+            catch (MessageQueueException)
+            {
+            }
             return folder;
         }
     }

@@ -133,9 +133,7 @@ namespace PasswordManagerTrayApp.Tests
             {
                 List<string> messages = Save("127.0.0.1", port, DialogResult.OK);
 
-                Assert.Equal(2, messages.Count);
-                Assert.StartsWith("The server does not know this agent's key.", messages[0]);
-                Assert.Equal("The server details are updated.", messages[1]);
+                Assert.Equal(new[] { "The server does not know this agent's key. Press OK to remove the agent from the server, clear its key and save the new server details.", "The server details are updated." }, messages);
                 Assert.Empty(agents);
                 Assert.Equal("NULL", SQLiteDataBase.GetEncryptedKey());
                 Assert.Equal(port.ToString(), SQLiteDataBase.GetProductDetails()["PORT"]);
