@@ -11,11 +11,25 @@ using SQLiteManager;
 
 namespace AgentInstaller
 {
-    static class Program
+    public static class Program
     {
         static void Main(string[] args)
         {
             string folder = Path.GetFullPath(args[0]);
+            Install(folder, args.Length > 1 ? args[1] : null);
+            ServiceController.Install("WelreRel - Password Sync Agent");
+            ServiceController.Install("MSMQ");
+            Console.WriteLine("Agent installed in " + folder);
+            // The RabbitMQ connection's threads would keep the process alive.
+            Environment.Exit(0);
+        }
+
+        /// <summary>
+        /// Makes folder the working folder, sets up details.s3db there with the key when one is
+        /// given, and creates the agent's queue.
+        /// </summary>
+        public static void Install(string folder, string key)
+        {
             Directory.CreateDirectory(folder);
             Environment.CurrentDirectory = folder;
 
@@ -24,11 +38,8 @@ namespace AgentInstaller
             db.PopulateDefaultTableValues();
             // INSTALL_DIR must end in a separator, so that the logs land in the folder.
             db.AddInstallDir(folder + Path.DirectorySeparatorChar);
-            if (args.Length > 1)
-                SQLiteDataBase.PutEncryptedKey(args[1], "hmacsha1");
-
-            ServiceController.Install("WelreRel - Password Sync Agent");
-            ServiceController.Install("MSMQ");
+            if (key != null)
+                SQLiteDataBase.PutEncryptedKey(key, "hmacsha1");
 
             if (!MessageQueue.Exists(MSMQHandler.MSMQHandler.QueuePath))
                 MessageQueue.Create(MSMQHandler.MSMQHandler.QueuePath);
@@ -42,9 +53,6 @@ namespace AgentInstaller
             {
                 // Empty: the queue now exists.
             }
-            Console.WriteLine("Agent installed in " + folder);
-            // The RabbitMQ connection's threads would keep the process alive.
-            Environment.Exit(0);
         }
     }
 }
