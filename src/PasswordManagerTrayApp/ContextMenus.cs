@@ -20,11 +20,11 @@ namespace PasswordManagerTrayApp
         {
             try
             {
-                // Example: installed culture "de-DE" gives "PasswordManager_de_DE". The name must
-                // match a manifest resource exactly, or en_US is used.
+                // Example: installed culture "de-DE" gives "PasswordManager_de_DE". The manifest
+                // resource "PasswordManager_de_DE.resources" must exist, or en_US is used.
                 String resourceName = "PasswordManager_" + CultureInfo.InstalledUICulture.ToString().Replace('-', '_');
                 String[] allResources = Assembly.GetExecutingAssembly().GetManifestResourceNames();
-                int index = Array.IndexOf(allResources, resourceName);
+                int index = Array.IndexOf(allResources, resourceName + ".resources");
                 if (index != -1)
                 {
                     mgr = new ResourceManager(resourceName, Assembly.GetExecutingAssembly());
@@ -193,9 +193,8 @@ namespace PasswordManagerTrayApp
                 if (sc.Status != System.ServiceProcess.ServiceControllerStatus.Stopped)
                 {
                     sc.Stop();
-                    // There is no time limit here, so the UI thread is blocked until the service
-                    // reports Stopped.
-                    sc.WaitForStatus(System.ServiceProcess.ServiceControllerStatus.Stopped);
+                    // The UI thread waits at most 10 seconds for Stopped; a timeout lands in the catch.
+                    sc.WaitForStatus(System.ServiceProcess.ServiceControllerStatus.Stopped, new TimeSpan(0, 0, 10));
                     pi.showBalloon("Service Status", "Password Sync Agent stopped successfully");
                 }
                 else

@@ -331,7 +331,7 @@ namespace PasswordManagerTrayApp
             }
             catch (Exception e)
             {
-
+                MessageBox.Show(e.Message);
             }
         }
 
@@ -354,7 +354,7 @@ namespace PasswordManagerTrayApp
                 if (result1 == System.Windows.Forms.DialogResult.OK)
                 {
                     MessageBox.Show(mgr.GetString("SERVERDETAIL_UPDATE"));
-                    saveBtn.Enabled = false;
+                    saveBtn.Invoke(new MethodInvoker(delegate { saveBtn.Enabled = false; }));
                     InvalidateKey(hostDetails, true);
                     dbObj.ClearKey();
                     MSMQHandler.MSMQHandler.purgeQueue();
@@ -365,7 +365,7 @@ namespace PasswordManagerTrayApp
             else if (status.Contains("success"))
             {
                 MessageBox.Show(mgr.GetString("SERVERDETAIL_UPDATE"));
-                saveBtn.Enabled = false;
+                saveBtn.Invoke(new MethodInvoker(delegate { saveBtn.Enabled = false; }));
                 dbObj.RefreshDB(hostDetails[1], hostDetails[2], hostDetails[0]);
                 RestartService();
             }
@@ -619,7 +619,7 @@ namespace PasswordManagerTrayApp
                     string _keyChar = "";
                     _keyChar += e.KeyChar;
                     e.Handled = true;
-                    portTxt.AppendText(_keyChar);
+                    portTxt.SelectedText = _keyChar;
                 }
                 else if (Char.IsLetter(e.KeyChar))
                     e.Handled = true;

@@ -73,14 +73,13 @@ namespace SQLiteManager
             pwdPolDUC.Add("BREACHED_PWD_ENABLED", "N");
             try
             {
-                // Insert reports failure through its return value rather than throwing, and those
-                // values are not read here.
-                Insert("ADSAgentDetails", agentDUC);
-                Insert("ADSProductAPIs", apiDUC1);
-                Insert("ADSProductAPIs", apiDUC2);
-                Insert("ADSProductAPIs", apiDUC3);
-                Insert("ADSPasswordPolicy", pwdPolDUC);
-                isdone = true;
+                // Insert reports failure through its return value rather than throwing. Every
+                // insert runs, and any failure makes the result false.
+                isdone = Insert("ADSAgentDetails", agentDUC)
+                    & Insert("ADSProductAPIs", apiDUC1)
+                    & Insert("ADSProductAPIs", apiDUC2)
+                    & Insert("ADSProductAPIs", apiDUC3)
+                    & Insert("ADSPasswordPolicy", pwdPolDUC);
             }
             catch (Exception e1)
             {
@@ -262,12 +261,18 @@ namespace SQLiteManager
         {
             SQLiteConnection cnn = new SQLiteConnection(dbConnection);
             cnn.Open();
-            SQLiteCommand mycommand = new SQLiteCommand(cnn);
-            mycommand.CommandText = sql;
-            mycommand.Parameters.AddRange(parameters);
             int rowsUpdated;
-            rowsUpdated = mycommand.ExecuteNonQuery();
-            cnn.Close();
+            try
+            {
+                SQLiteCommand mycommand = new SQLiteCommand(cnn);
+                mycommand.CommandText = sql;
+                mycommand.Parameters.AddRange(parameters);
+                rowsUpdated = mycommand.ExecuteNonQuery();
+            }
+            finally
+            {
+                cnn.Close();
+            }
             return rowsUpdated;
         }
 
@@ -283,10 +288,17 @@ namespace SQLiteManager
         {
             SQLiteConnection cnn = new SQLiteConnection(dbConnection);
             cnn.Open();
-            SQLiteCommand mycommand = new SQLiteCommand(cnn);
-            mycommand.CommandText = sql;
-            object value = mycommand.ExecuteScalar();
-            cnn.Close();
+            object value;
+            try
+            {
+                SQLiteCommand mycommand = new SQLiteCommand(cnn);
+                mycommand.CommandText = sql;
+                value = mycommand.ExecuteScalar();
+            }
+            finally
+            {
+                cnn.Close();
+            }
             // No row gives null, and a SQL NULL gives DBNull, whose ToString is empty. Both come
             // back as "".
             if (value != null)
@@ -503,20 +515,21 @@ namespace SQLiteManager
         /// Changes the encrypted key 
         /// </summary>
         /// <param name="String"> String the encrypted key</param>
-        /// <returns> void</returns>
+        /// <returns> Boolean value, false when the update failed</returns>
         /// 
-        public static void PutEncryptedKey(String key, String type)
+        public static bool PutEncryptedKey(String key, String type)
         {
             try
             {
                 SQLiteDataBase obj = new SQLiteDataBase();
                 // A null key or type is stored as "", unlike the "NULL" text ClearKey writes.
-                // Failures are swallowed.
                 obj.ExecuteNonQuery("UPDATE ADSAgentDetails set ENCRYPTION_SALT=@key , ENCRYPTION_TYPE=@type where AGENT_ID=1;",
                     new SQLiteParameter[] { new SQLiteParameter("@key", key ?? ""), new SQLiteParameter("@type", type ?? "") });
+                return true;
             }
             catch (Exception e)
             {
+                return false;
             }
         }
 

@@ -54,10 +54,15 @@ namespace PasswordManagerTrayApp.Tests
                 }
             });
             answerer.Start();
+            bool changedOnAnotherThread = false;
 
             using (EditSettings settings = new EditSettings())
             {
                 settings.Show();
+                // Mono's message box disables and enables the whole form from the thread that
+                // shows it. The Save button's own disable, with the form enabled, must come on the
+                // form's thread.
+                settings.Controls["saveBtn"].EnabledChanged += (s, a) => changedOnAnotherThread |= settings.Enabled && !((Control)s).Enabled && ((Control)s).InvokeRequired;
                 settings.Controls["hostNameTxt"].Text = host;
                 settings.Controls["portTxt"].Text = port.ToString();
                 ((Button)settings.Controls["saveBtn"]).PerformClick();
@@ -70,6 +75,7 @@ namespace PasswordManagerTrayApp.Tests
             }
             saving = false;
             answerer.Join();
+            Assert.False(changedOnAnotherThread);
             return messages;
         }
 

@@ -47,17 +47,20 @@ namespace PasswordManagerTrayApp.Tests
         }
 
         [Fact]
-        public void Key_RoundTrip_AndClearKeyWritesNullText()
+        public void Key_RoundTrip_ClearKeyWritesNullText_FailedPutGivesFalse()
         {
             Agent.Install(null);
             Assert.Equal("NULL", SQLiteDataBase.GetEncryptedKey());
 
-            SQLiteDataBase.PutEncryptedKey("secret", "hmacsha1");
+            Assert.True(SQLiteDataBase.PutEncryptedKey("secret", "hmacsha1"));
             Assert.Equal("secret", SQLiteDataBase.GetEncryptedKey());
 
             new SQLiteDataBase().ClearKey();
             Assert.Equal("NULL", SQLiteDataBase.GetEncryptedKey());
             Assert.Equal("NULL", SQLiteDataBase.GetAgentDetails()["ENCRYPTION_TYPE"]);
+
+            new SQLiteDataBase().ClearDB();
+            Assert.False(SQLiteDataBase.PutEncryptedKey("secret", "hmacsha1"));
         }
 
         [Fact]
