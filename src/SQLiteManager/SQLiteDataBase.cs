@@ -261,12 +261,12 @@ namespace SQLiteManager
         {
             SQLiteConnection cnn = new SQLiteConnection(dbConnection);
             cnn.Open();
+            SQLiteCommand mycommand = new SQLiteCommand(cnn);
+            mycommand.CommandText = sql;
+            mycommand.Parameters.AddRange(parameters);
             int rowsUpdated;
             try
             {
-                SQLiteCommand mycommand = new SQLiteCommand(cnn);
-                mycommand.CommandText = sql;
-                mycommand.Parameters.AddRange(parameters);
                 rowsUpdated = mycommand.ExecuteNonQuery();
             }
             finally
@@ -288,11 +288,11 @@ namespace SQLiteManager
         {
             SQLiteConnection cnn = new SQLiteConnection(dbConnection);
             cnn.Open();
+            SQLiteCommand mycommand = new SQLiteCommand(cnn);
+            mycommand.CommandText = sql;
             object value;
             try
             {
-                SQLiteCommand mycommand = new SQLiteCommand(cnn);
-                mycommand.CommandText = sql;
                 value = mycommand.ExecuteScalar();
             }
             finally
