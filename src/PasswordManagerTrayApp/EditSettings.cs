@@ -34,7 +34,7 @@ namespace PasswordManagerTrayApp
         private ComboBox protocol;
         private TextBox hostNameTxt;
         private TextBox portTxt;
-        private Label protocolCombo;
+        private Label protocolLbl;
         private Label seperator;
         private Button closeBtn;
         private Label waitingTxt;
@@ -394,7 +394,7 @@ namespace PasswordManagerTrayApp
         /// </summary>
         /// <param name="sender">Instance of Current Form.</param>
         /// <param name="e">List of Operations.</param>
-        private void button1_Click(object sender, EventArgs e)
+        private void saveBtn_Click(object sender, EventArgs e)
         {
             waitingTxt.Show();
             string protocolType = (string)protocol.Text;
@@ -476,7 +476,7 @@ namespace PasswordManagerTrayApp
             protocol = new ComboBox();
             hostNameTxt = new TextBox();
             portTxt = new TextBox();
-            protocolCombo = new Label();
+            protocolLbl = new Label();
             seperator = new Label();
             closeBtn = new Button();
             waitingTxt = new Label();
@@ -486,7 +486,7 @@ namespace PasswordManagerTrayApp
             this.portNum.Text = mgr.GetString("PORT");
             this.Name = mgr.GetString("EDIT_SETTINGS");
             this.Text = mgr.GetString("COMPANY_NAME") + "1.4";
-            this.protocolCombo.Text = mgr.GetString("PROTOCOL");
+            this.protocolLbl.Text = mgr.GetString("PROTOCOL");
             // 
             // saveBtn
             // 
@@ -496,7 +496,7 @@ namespace PasswordManagerTrayApp
             saveBtn.TabIndex = 0;
             saveBtn.TextAlign = ContentAlignment.BottomCenter;
             saveBtn.UseVisualStyleBackColor = true;
-            saveBtn.Click += new System.EventHandler(this.button1_Click);
+            saveBtn.Click += new System.EventHandler(this.saveBtn_Click);
             // 
             // hostName
             // 
@@ -541,17 +541,17 @@ namespace PasswordManagerTrayApp
             portTxt.Name = "portTxt";
             portTxt.Size = new System.Drawing.Size(121, 20);
             portTxt.TabIndex = 7;
-            portTxt.KeyPress += new KeyPressEventHandler(textBox2_KeyUp);
+            portTxt.KeyPress += new KeyPressEventHandler(portTxt_KeyPress);
 
             // 
-            // protocolCombo
+            // protocolLbl
             // 
-            protocolCombo.AutoSize = true;
-            protocolCombo.Location = new System.Drawing.Point(147, 111);
-            protocolCombo.Name = "protocolCombo";
-            protocolCombo.Size = new System.Drawing.Size(0, 13);
-            protocolCombo.TabIndex = 8;
-            protocolCombo.TextAlign = ContentAlignment.MiddleLeft;
+            protocolLbl.AutoSize = true;
+            protocolLbl.Location = new System.Drawing.Point(147, 111);
+            protocolLbl.Name = "protocolLbl";
+            protocolLbl.Size = new System.Drawing.Size(0, 13);
+            protocolLbl.TabIndex = 8;
+            protocolLbl.TextAlign = ContentAlignment.MiddleLeft;
             // 
             // seperator
             //
@@ -594,7 +594,7 @@ namespace PasswordManagerTrayApp
             Controls.Add(waitingTxt);
             Controls.Add(closeBtn);
             Controls.Add(seperator);
-            Controls.Add(protocolCombo);
+            Controls.Add(protocolLbl);
             Controls.Add(portTxt);
             Controls.Add(hostNameTxt);
             Controls.Add(protocol);
@@ -610,7 +610,7 @@ namespace PasswordManagerTrayApp
 
         }
         
-        private void textBox2_KeyUp(object sender, KeyPressEventArgs e)
+        private void portTxt_KeyPress(object sender, KeyPressEventArgs e)
         {
             if (Char.IsDigit(e.KeyChar) || Char.IsLetter(e.KeyChar) || Char.IsControl(e.KeyChar))
             {
