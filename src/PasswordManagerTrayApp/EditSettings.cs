@@ -54,8 +54,8 @@ namespace PasswordManagerTrayApp
         /// <param name="txt">Log Info</param>
         public static void Logger_Level_Info(string txt)
         {
-            SQLiteDataBase tmpObj = new SQLiteDataBase();
-            string logDir = tmpObj.GetInstallDir();
+            SQLiteDataBase dbObj = new SQLiteDataBase();
+            string logDir = dbObj.GetInstallDir();
             using (StreamWriter writer = new StreamWriter(logDir + "PwdManagerApp_Info.log", true))
             {
                 writer.WriteLine("[" + DateTime.Now.ToLocalTime() + "]  " + txt);
@@ -68,8 +68,8 @@ namespace PasswordManagerTrayApp
         /// <param name="txt">Log Info</param>
         public static void Logger_Error(string txt)
         {
-            SQLiteDataBase tmpObj = new SQLiteDataBase();
-            string logDir = tmpObj.GetInstallDir();
+            SQLiteDataBase dbObj = new SQLiteDataBase();
+            string logDir = dbObj.GetInstallDir();
             using (StreamWriter writer = new StreamWriter(logDir + "PwdManagerApp_Error.log", true))
             {
                 writer.WriteLine("[" + DateTime.Now.ToLocalTime() + "]  " + txt);
@@ -111,9 +111,9 @@ namespace PasswordManagerTrayApp
         /// <returns>Hashed Key.</returns>
         private string EncryptKey(string key)
         {
-            Encoding _encoder = new ASCIIEncoding();
-            byte[] firstKey = _encoder.GetBytes(key);
-            byte[] encodedBytes = _encoder.GetBytes(key);
+            Encoding encoder = new ASCIIEncoding();
+            byte[] firstKey = encoder.GetBytes(key);
+            byte[] encodedBytes = encoder.GetBytes(key);
             using (HMACSHA1 hmac = new HMACSHA1(firstKey))
             {
                 byte[] hashedValue = hmac.ComputeHash(encodedBytes);
@@ -128,9 +128,9 @@ namespace PasswordManagerTrayApp
         /// <returns>Hashed Key.</returns>
         private string EncryptKey256(string key)
         {
-            Encoding _encoder = new ASCIIEncoding();
-            byte[] firstKey = _encoder.GetBytes(key);
-            byte[] encodedBytes = _encoder.GetBytes(key);
+            Encoding encoder = new ASCIIEncoding();
+            byte[] firstKey = encoder.GetBytes(key);
+            byte[] encodedBytes = encoder.GetBytes(key);
             using (HMACSHA256 hmac = new HMACSHA256(firstKey))
             {
                 byte[] hashedValue = hmac.ComputeHash(encodedBytes);
@@ -147,29 +147,29 @@ namespace PasswordManagerTrayApp
             string returnValue = "";
             try
             {
-                string tB = "";
-                string dN = System.Net.NetworkInformation.IPGlobalProperties.GetIPGlobalProperties().DomainName;
-                string mN = System.Net.Dns.GetHostName();
+                string timeBytesText = "";
+                string domainName = System.Net.NetworkInformation.IPGlobalProperties.GetIPGlobalProperties().DomainName;
+                string machineName = System.Net.Dns.GetHostName();
                 DateTime dt = DateTime.UtcNow;
                 dt = dt.ToUniversalTime();
                 long timeStamp = dt.Ticks;
-                byte[] timejwt = new byte[8];
+                byte[] timeBytes = new byte[8];
                 using (MemoryStream m = new MemoryStream(8))
                 {
                     using (BinaryWriter writer = new BinaryWriter(m))
                     {
                         writer.Write(timeStamp);
                     }
-                    timejwt = m.ToArray();
+                    timeBytes = m.ToArray();
                 }
-                foreach (byte b in timejwt)
+                foreach (byte b in timeBytes)
                 {
-                    tB = tB + b + ",";
+                    timeBytesText = timeBytesText + b + ",";
                 }
 
-                tB = tB.Substring(0, tB.Length - 1);
+                timeBytesText = timeBytesText.Substring(0, timeBytesText.Length - 1);
 
-                long otp = GetOTP(timejwt);
+                long otp = GetOTP(timeBytes);
                 Dictionary<string, string> agentDetails = SQLiteDataBase.GetAPIDetails("getchangestatus");
                 string API_URL, MTCALL_NAME, MTCALL_VALUE;
                 agentDetails.TryGetValue("API_URL", out API_URL);
@@ -180,7 +180,7 @@ namespace PasswordManagerTrayApp
                     return "success";
 
                 SSLValidator.OverrideValidation();
-                WebRequest request = WebRequest.Create(hostDetails[0] + "://" + hostDetails[1] + ":" + hostDetails[2] + "/" + API_URL + "?" + MTCALL_NAME + "=" + MTCALL_VALUE + "&PRODUCT_NAME=adssp&dN=" + dN + "&mN=" + mN + "&otp=" + otp + "&tB=" + tB + "&otp=" + otp + "&algorithm=hmacsha1");
+                WebRequest request = WebRequest.Create(hostDetails[0] + "://" + hostDetails[1] + ":" + hostDetails[2] + "/" + API_URL + "?" + MTCALL_NAME + "=" + MTCALL_VALUE + "&PRODUCT_NAME=adssp&dN=" + domainName + "&mN=" + machineName + "&otp=" + otp + "&tB=" + timeBytesText + "&otp=" + otp + "&algorithm=hmacsha1");
 
                 request.Method = "POST";
                 string postData = "key=" + Uri.EscapeDataString(EncryptKey(key)) + "&key256=" + Uri.EscapeDataString(EncryptKey256 (key));
@@ -239,37 +239,37 @@ namespace PasswordManagerTrayApp
         {
             try
             {
-                string tB = "";
-                string dN = System.Net.NetworkInformation.IPGlobalProperties.GetIPGlobalProperties().DomainName;
-                string mN = System.Net.Dns.GetHostName();
+                string timeBytesText = "";
+                string domainName = System.Net.NetworkInformation.IPGlobalProperties.GetIPGlobalProperties().DomainName;
+                string machineName = System.Net.Dns.GetHostName();
                 string key = SQLiteDataBase.GetEncryptedKey();
                 // Convert to Universal Time
                 DateTime dt = DateTime.UtcNow;
                 dt = dt.ToUniversalTime();
                 long timeStamp = dt.Ticks;
-                byte[] timejwt = new byte[8];
+                byte[] timeBytes = new byte[8];
                 using (MemoryStream m = new MemoryStream(8))
                 {
                     using (BinaryWriter writer = new BinaryWriter(m))
                     {
                         writer.Write(timeStamp);
                     }
-                    timejwt = m.ToArray();
+                    timeBytes = m.ToArray();
                 }
-                foreach (byte b in timejwt)
+                foreach (byte b in timeBytes)
                 {
-                    tB = tB + b + ",";
+                    timeBytesText = timeBytesText + b + ",";
                 }
 
-                tB = tB.Substring(0, tB.Length - 1);
+                timeBytesText = timeBytesText.Substring(0, timeBytesText.Length - 1);
 
-                long otp = GetOTP(timejwt);
+                long otp = GetOTP(timeBytes);
                 Dictionary<string, string> agentDetails = SQLiteDataBase.GetAPIDetails("initializeagent");
                 string API_URL, MTCALL_NAME, MTCALL_VALUE;
                 agentDetails.TryGetValue("API_URL", out API_URL);
                 agentDetails.TryGetValue("MTCALL_NAME", out MTCALL_NAME);
                 agentDetails.TryGetValue("MTCALL_VALUE", out MTCALL_VALUE);
-                string URL = hostDetails[0] + "://" + hostDetails[1] + ":" + hostDetails[2] + "/" + API_URL + "?" + MTCALL_NAME + "=" + MTCALL_VALUE + "&PRODUCT_NAME=adssp&action=invalidate&dN=" + dN + "&mN=" + mN + "&otp=" + otp + "&tB=" + tB + "&algorithm=hmacsha1";
+                string URL = hostDetails[0] + "://" + hostDetails[1] + ":" + hostDetails[2] + "/" + API_URL + "?" + MTCALL_NAME + "=" + MTCALL_VALUE + "&PRODUCT_NAME=adssp&action=invalidate&dN=" + domainName + "&mN=" + machineName + "&otp=" + otp + "&tB=" + timeBytesText + "&algorithm=hmacsha1";
                 if (forceDelete)
                     URL = URL + "&forcedelete=true";
 
@@ -340,18 +340,18 @@ namespace PasswordManagerTrayApp
         {
             string[] hostDetails = new string[3];
             SQLiteDataBase dbObj = new SQLiteDataBase();
-            List<string> genericList = e.Argument as List<string>;
+            List<string> hostDetailsList = e.Argument as List<string>;
             int i = 0;
-            foreach (String item in genericList)
+            foreach (String item in hostDetailsList)
             {
                 hostDetails[i++] = item;
             }
             string status = GetChangeStatus(hostDetails);
             if (status.Contains("mismatch"))
             {
-                DialogResult result1 = MessageBox.Show(mgr.GetString("REQUIRES_DELETION"), mgr.GetString("CAUTION_TITLE"), MessageBoxButtons.OKCancel);
+                DialogResult result = MessageBox.Show(mgr.GetString("REQUIRES_DELETION"), mgr.GetString("CAUTION_TITLE"), MessageBoxButtons.OKCancel);
 
-                if (result1 == System.Windows.Forms.DialogResult.OK)
+                if (result == System.Windows.Forms.DialogResult.OK)
                 {
                     MessageBox.Show(mgr.GetString("SERVERDETAIL_UPDATE"));
                     saveBtn.Invoke(new MethodInvoker(delegate { saveBtn.Enabled = false; }));
@@ -410,11 +410,11 @@ namespace PasswordManagerTrayApp
             BackgroundWorker worker = new BackgroundWorker();
             worker.DoWork += new DoWorkEventHandler(bgWorker_DoWork);
             worker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(bgWorker_RunWorkerCompleted);
-            List<string> genericList = new List<string>();
-            genericList.Add(protocolType);
-            genericList.Add(hostname);
-            genericList.Add(portNumber);
-            worker.RunWorkerAsync(genericList);
+            List<string> hostDetailsList = new List<string>();
+            hostDetailsList.Add(protocolType);
+            hostDetailsList.Add(hostname);
+            hostDetailsList.Add(portNumber);
+            worker.RunWorkerAsync(hostDetailsList);
         }
 
         /// <summary>
@@ -452,9 +452,9 @@ namespace PasswordManagerTrayApp
                  * If language is not available , default to English resource file.
                  */
                 string strLocale = "PasswordManager_" + CultureInfo.InstalledUICulture.ToString().Replace('-', '_');
-                string[] list1 = Assembly.GetExecutingAssembly().GetManifestResourceNames();
+                string[] allResources = Assembly.GetExecutingAssembly().GetManifestResourceNames();
 
-                int index = Array.IndexOf(list1, strLocale);
+                int index = Array.IndexOf(allResources, strLocale);
 
                 if (index != -1)
                 {
