@@ -95,8 +95,7 @@ namespace PasswordManagerTrayApp
                     otp <<= 8;
                     otp |= hashedOut[offset + i] & 0xff;
                 }
-                long returnOTP = otp % (int)Math.Pow(10, 6);
-                return returnOTP;
+                return otp % (int)Math.Pow(10, 6);
             }
             catch (Exception e)
             {
@@ -397,9 +396,9 @@ namespace PasswordManagerTrayApp
         private void saveBtn_Click(object sender, EventArgs e)
         {
             waitingTxt.Show();
-            string protocolType = (string)protocol.Text;
-            string hostname = (string)hostNameTxt.Text;
-            string portNumber = (string)portTxt.Text;
+            string protocolType = protocol.Text;
+            string hostname = hostNameTxt.Text;
+            string portNumber = portTxt.Text;
             if (hostname.Length == 0 || portNumber.Length == 0)
             {
                 MessageBox.Show(mgr.GetString("INVALID_DETAILS"));
@@ -616,10 +615,8 @@ namespace PasswordManagerTrayApp
             {
                 if (Char.IsDigit(e.KeyChar) && portTxt.Text.Length < 5)
                 {
-                    string _keyChar = "";
-                    _keyChar += e.KeyChar;
                     e.Handled = true;
-                    portTxt.SelectedText = _keyChar;
+                    portTxt.SelectedText = e.KeyChar.ToString();
                 }
                 else if (Char.IsLetter(e.KeyChar))
                     e.Handled = true;

@@ -153,7 +153,6 @@ namespace SQLiteManager
             
             SQLiteConnection cnn = new SQLiteConnection(dbConnection);
             cnn.Open();
-            SQLiteCommand mycommand = new SQLiteCommand(cnn);
             try
             {
                 try
@@ -329,7 +328,7 @@ namespace SQLiteManager
                 foreach (KeyValuePair<String, String> val in data)
                 {
                     String name = "@p" + parameters.Count;
-                    vals += String.Format(" {0} = {1},", val.Key.ToString(), name);
+                    vals += String.Format(" {0} = {1},", val.Key, name);
                     parameters.Add(new SQLiteParameter(name, val.Value.ToString()));
                 }
                 vals = vals.Substring(0, vals.Length - 1);
@@ -386,7 +385,7 @@ namespace SQLiteManager
             foreach (KeyValuePair<String, String> val in data)
             {
                 String name = "@p" + parameters.Count;
-                columns += String.Format(" {0},", val.Key.ToString());
+                columns += String.Format(" {0},", val.Key);
                 values += String.Format(" {0},", name);
                 parameters.Add(new SQLiteParameter(name, val.Value ?? ""));
             }
