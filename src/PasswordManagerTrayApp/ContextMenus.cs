@@ -251,7 +251,7 @@ namespace PasswordManagerTrayApp
         }
 
         //open settings button
-        private void Edit_Click(object sender, EventArgs ee)
+        private void Edit_Click(object sender, EventArgs e)
         {
             // Same guard as Status_Click: only one settings dialog at a time.
             if (issettingsLoaded == false)

@@ -461,11 +461,11 @@ namespace SQLiteManager
             try
             {
                 SQLiteDataBase objSQD = new SQLiteDataBase();
-                String temp;
+                String installDir;
                 // A null query result throws here and is caught, while a missing column leaves
-                // temp null. Either way callers get null.
-                objSQD.ExecuteQuery("Select * from ADSAgentDetails").TryGetValue("INSTALL_DIR", out temp);
-                return temp;
+                // installDir null. Either way callers get null.
+                objSQD.ExecuteQuery("Select * from ADSAgentDetails").TryGetValue("INSTALL_DIR", out installDir);
+                return installDir;
             }
             catch (Exception ignored)
             {
