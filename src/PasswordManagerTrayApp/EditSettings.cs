@@ -110,9 +110,9 @@ namespace PasswordManagerTrayApp
         /// <returns>Hashed Key.</returns>
         private string EncryptKey(string key)
         {
-            Encoding encoder = new ASCIIEncoding();
-            byte[] firstKey = encoder.GetBytes(key);
-            byte[] encodedBytes = encoder.GetBytes(key);
+            Encoding _encoder = new ASCIIEncoding();
+            byte[] firstKey = _encoder.GetBytes(key);
+            byte[] encodedBytes = _encoder.GetBytes(key);
             using (HMACSHA1 hmac = new HMACSHA1(firstKey))
             {
                 byte[] hashedValue = hmac.ComputeHash(encodedBytes);
@@ -127,9 +127,9 @@ namespace PasswordManagerTrayApp
         /// <returns>Hashed Key.</returns>
         private string EncryptKey256(string key)
         {
-            Encoding encoder = new ASCIIEncoding();
-            byte[] firstKey = encoder.GetBytes(key);
-            byte[] encodedBytes = encoder.GetBytes(key);
+            Encoding _encoder = new ASCIIEncoding();
+            byte[] firstKey = _encoder.GetBytes(key);
+            byte[] encodedBytes = _encoder.GetBytes(key);
             using (HMACSHA256 hmac = new HMACSHA256(firstKey))
             {
                 byte[] hashedValue = hmac.ComputeHash(encodedBytes);
